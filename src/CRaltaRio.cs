@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Printing;
-using System.Windows.Controls;
 using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using System.Reflection;
@@ -69,9 +68,7 @@ namespace RaltaRio
                             vStep = 2;
                             var xw = System.Printing.PrintQueue.CreateXpsDocumentWriter(pq);
 
-                            // Failure while reading the document sequence returns 33 here, not 3
-                            // as in PrintFile3, so callers must treat these codes per method.
-                            vStep = 33;
+                            vStep = 3;
                             var fsd = xd.GetFixedDocumentSequence();
 
                             vStep = 4;
