@@ -30,18 +30,20 @@ namespace RaltaRio
             {
                 vStep = 1;
                 // An empty or null server name selects the local print server.
-                PrintServer ps = string.IsNullOrEmpty(vServer) ? new System.Printing.PrintServer() : new System.Printing.PrintServer(vServer);
-
-                vStep = 2;
-                PrintQueue pq = ps.GetPrintQueue(vPrinter);
-
-                vStep = 3;
-                using (StreamReader sr = new StreamReader(FilePath))
+                using (PrintServer ps = string.IsNullOrEmpty(vServer) ? new System.Printing.PrintServer() : new System.Printing.PrintServer(vServer))
                 {
-                    // The file's bytes are copied unchanged into the queue, so the printer must
-                    // understand the file's format itself.
-                    using (var stream = new PrintQueueStream(pq, "jobName", true))
-                        sr.BaseStream.CopyTo(stream);
+                    vStep = 2;
+                    using (PrintQueue pq = ps.GetPrintQueue(vPrinter))
+                    {
+                        vStep = 3;
+                        using (StreamReader sr = new StreamReader(FilePath))
+                        {
+                            // The file's bytes are copied unchanged into the queue, so the printer must
+                            // understand the file's format itself.
+                            using (var stream = new PrintQueueStream(pq, "jobName", true))
+                                sr.BaseStream.CopyTo(stream);
+                        }
+                    }
                 }
 
                 return 0;
