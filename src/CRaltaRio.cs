@@ -121,20 +121,21 @@ namespace RaltaRio
         }
 
         /// <summary>
-        /// Reads the static fields set by PrintFileAsync; a second call made before this thread
-        /// reads them can replace its file, printer or server.
+        /// Adds the file as a job on the printer and server that its own PrintFileAsync call hands
+        /// it, so a second call cannot replace them.
         /// </summary>
-        public static void ThreadPrintFile()
+        public static void ThreadPrintFile(string vFile, string vPrinter, string vServer)
         {
             try
             {
-                var ps = string.IsNullOrEmpty(vServer) ? new System.Printing.PrintServer() : new System.Printing.PrintServer(vServer);
-                ps.Refresh();
+                using (var ps = string.IsNullOrEmpty(vServer) ? new System.Printing.PrintServer() : new System.Printing.PrintServer(vServer))
+                {
+                    ps.Refresh();
 
-                var pq = ps.GetPrintQueue(vPrinter);
-                // Errors are swallowed, so the caller never learns whether the job was queued.
-                pq.AddJob(vFile, vFile, false);
-
+                    using (var pq = ps.GetPrintQueue(vPrinter))
+                        // Errors are swallowed, so the caller never learns whether the job was queued.
+                        pq.AddJob(vFile, vFile, false);
+                }
             }
             catch
             {
@@ -152,7 +153,7 @@ namespace RaltaRio
 
             try
             {
-                var th = new Thread(ThreadPrintFile);
+                var th = new Thread(() => ThreadPrintFile(AFile, APrinter, AServer));
                 th.SetApartmentState(ApartmentState.STA);
 
                 th.Start();

@@ -66,9 +66,12 @@ public class Tests
     public void PrintFileAsyncAddsJob()
     {
         var xps = Zip("Seq.fdseq");
-        Assert.Equal(0, CRaltaRio.PrintFileAsync(xps, "Lab", @"\\hq"));
-        for (int i = 0; i < 100 && Jobs("hq") != File.ReadAllText(xps); i++)
+        var two = Zip("Two.fdseq");
+        // Two calls in quick succession: each thread prints its own file on its own server.
+        Assert.Equal(0, CRaltaRio.PrintFileAsync(xps, "Lab", @"\\hq") + CRaltaRio.PrintFileAsync(two, "Lab", null));
+        for (int i = 0; i < 100 && (Jobs("hq") != File.ReadAllText(xps) || Jobs("local") != File.ReadAllText(two)); i++)
             Thread.Sleep(100);
         Assert.Equal(File.ReadAllText(xps), Jobs("hq"));
+        Assert.Equal(File.ReadAllText(two), Jobs("local"));
     }
 }
